@@ -255,7 +255,7 @@ namespace BraneRix.Android
             // All AR backend calls go through this shared configuration.
             ArBackendCommunicator.Shared.Config = new ArBackendConfig
             {
-                Host = "https://api.scaffolding.example/",
+                Host = System.Environment.GetEnvironmentVariable("AR_BACKEND_HOST") ?? "https://api.scaffolding.example/",
                 AppId = 1
             };
         }
