@@ -209,12 +209,6 @@ namespace Android.App
 
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which)
-        {
-            Which = which;
-        }
-
-        public int Which { get; }
     }
 
     public class AlertDialog
@@ -236,7 +230,7 @@ namespace Android.App
         public void Click(bool positive)
         {
             Dismiss();
-            (positive ? _positiveHandler : _negativeHandler)?.Invoke(this, new DialogClickEventArgs(positive ? -1 : -2));
+            (positive ? _positiveHandler : _negativeHandler)?.Invoke(this, new DialogClickEventArgs());
         }
 
         public class Builder

@@ -13,8 +13,6 @@ namespace Android.OS
 
     public class Handler
     {
-        public void Post(Action action) => Looper.Post(action, 0);
-
         public void PostDelayed(Action action, long delayMillis) => Looper.Post(action, delayMillis);
     }
 

@@ -20,11 +20,7 @@ namespace Android.Support.V4.App
     {
         public Activity Activity { get; private set; }
 
-        public Context Context => Activity;
-
         public string Tag { get; private set; }
-
-        public View View { get; private set; }
 
         public virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -70,10 +66,10 @@ namespace Android.Support.V4.App
             Activity = activity;
             Tag = tag;
             OnCreate(null);
-            View = OnCreateView(LayoutInflater.From(activity), container, null);
-            if (View != null)
+            var view = OnCreateView(LayoutInflater.From(activity), container, null);
+            if (view != null)
             {
-                container.AddView(View);
+                container.AddView(view);
             }
         }
     }

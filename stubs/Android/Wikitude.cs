@@ -26,15 +26,17 @@ namespace Wikitude.Architect
 
         public string LastScript { get; private set; }
 
-        public bool IsRunning { get; private set; }
-
         public void OnCreate()
         {
         }
 
-        public void OnResume() => IsRunning = true;
+        public void OnResume()
+        {
+        }
 
-        public void OnPause() => IsRunning = false;
+        public void OnPause()
+        {
+        }
 
         public void OnDestroy() => _listeners.Clear();
 

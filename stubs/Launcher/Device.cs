@@ -162,7 +162,16 @@ namespace Launcher
         /// </summary>
         private string Tap(string name)
         {
-            var id = AppResources.IdOf("Id", name);
+            int id;
+            try
+            {
+                id = AppResources.IdOf("Id", name);
+            }
+            catch (InvalidOperationException)
+            {
+                return "the app has no id " + name;
+            }
+
             var view = Shown(Activity.ContentView).FirstOrDefault(v => v.Id == id);
             if (view != null)
             {

@@ -18,7 +18,7 @@ namespace Zalvomex.Common.Feature.Adressen
         /// </summary>
         protected static string StandortHtml(Standort standort)
         {
-            return "<h3>" + Encode(standort.Name) + "</h3>"
+            return Heading(standort.Name)
                 + Paragraph(Encode(standort.Strasse), Join(Encode(standort.Plz), Encode(standort.Ort)))
                 + Paragraph(Line("Telefon", standort.Telefon), Line("Mobil", standort.Mobil));
         }
@@ -37,7 +37,9 @@ namespace Zalvomex.Common.Feature.Adressen
                 Line("Mobil", partner.Mobil), Line("Telefon geschäftlich", partner.TelefonGeschaeftlich));
         }
 
-        protected static string Encode(string value) => WebUtility.HtmlEncode(value ?? "");
+        protected static string Heading(string name) => "<h3>" + Encode(name) + "</h3>";
+
+        private static string Encode(string value) => WebUtility.HtmlEncode(value ?? "");
 
         private static string Line(string label, string value) => string.IsNullOrEmpty(value) ? "" : label + ": " + Encode(value);
 
@@ -60,7 +62,7 @@ namespace Zalvomex.Common.Feature.Adressen
 
     public class BeratungTemplate : AdressTemplate<Beratung>
     {
-        public override string GenerateString() => "<h3>" + Encode(Model.Name) + "</h3>" + AnsprechpartnerHtml(Model.Mitarbeiter);
+        public override string GenerateString() => Heading(Model.Name) + AnsprechpartnerHtml(Model.Mitarbeiter);
     }
 
     public class MietstationTemplate : AdressTemplate<Mietstation>
