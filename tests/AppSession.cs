@@ -33,6 +33,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("AR_BACKEND_HOST", Server.BaseUrl);
             ArFileStore.Shared.DocumentsPath = Documents;
             ArDataStore.Shared.DeleteAllFiles();
+            ArFileStore.Shared.DocumentsPath = null;
             ArFileStore.WikitudeWebFilesIndex = 0;
             Start();
         }

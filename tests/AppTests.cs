@@ -1,16 +1,23 @@
+using BraneRix.Android.Platform;
+using BraneRix.SharedWikitube;
+using Unity;
 using Xunit;
+using Zalvomex.Common;
 
 namespace Tests
 {
     public class AppTests
     {
         [Fact]
-        public void TheStartShowsHomeWithInfoAndDeleteHidden()
+        public void TheStartRegistersTheLoggerConfiguresArAndShowsHomeWithInfoAndDeleteHidden()
         {
             using var app = new AppSession();
 
             var screen = app.Screen;
 
+            Assert.IsType<LoggerForDroid>(ServiceLocator.Current.Resolve<ILogger>());
+            Assert.Equal(app.Documents, ArFileStore.Shared.DocumentsPath);
+            Assert.Equal((app.Server.BaseUrl, 1), (ArBackendCommunicator.Shared.Config.Host, ArBackendCommunicator.Shared.Config.AppId));
             Assert.StartsWith("== Home\n", screen);
             Assert.Contains("home_text TextView \"Welcome to BraneRix.", screen);
             Assert.Contains("options: \n", screen);
