@@ -94,6 +94,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailedUpdateDownloadShowsOnlyTheError()
+        {
+            using var app = new AppSession();
+            app.DownloadAll();
+            app.Device.Stop();
+            app.Server.Files["api/ar/1"] = AppSession.Catalogue.Replace("CHECKSUM", "b2");
+            app.Server.Files.TryRemove("api/armediafile/101", out _);
+
+            app.Start();
+            app.Input("drawer", "tap nav_ar");
+            app.WaitFor("An update for the models is available.");
+            app.Input("tap download_button");
+
+            app.WaitFor("dialog: An error occurred during downloading. [OK]");
+            Assert.DoesNotContain("successfully downloaded", app.Input("wait 200"));
+        }
+
+        [Fact]
         public void DeleteAllStopsArDeletesTheFilesAndChecksAgain()
         {
             using var app = new AppSession();

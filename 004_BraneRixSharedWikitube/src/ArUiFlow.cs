@@ -111,7 +111,9 @@ namespace BraneRix.SharedWikitube
         /// </summary>
         private void OnUpdateProgressChanged()
         {
-            if (ArDataStore.Shared.IsDownloadingFiles == false && ArDataStore.Shared.HasCompleteFiles)
+            // A failed download of an update also ends with complete (installed) files; its plan
+            // is still pending then.
+            if (ArDataStore.Shared.IsDownloadingFiles == false && ArDataStore.Shared.HasCompleteFiles && !ArDataStore.Shared.UpdatesAvailable)
             {
                 SetInfoLabelText(null);
                 this.ShowMessageAllFilesDownloaded();
