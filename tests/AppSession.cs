@@ -92,6 +92,20 @@ namespace Tests
             return Input("ok");
         }
 
+        /// <summary>
+        /// Installs the files, changes a model's checksum in the catalogue, starts the app again
+        /// and opens the AR screen, which offers the update.
+        /// </summary>
+        public string RestartWithUpdate()
+        {
+            DownloadAll();
+            Device.Stop();
+            Server.Files["api/ar/1"] = Catalogue.Replace("CHECKSUM", "b2");
+            Start();
+            Input("drawer", "tap nav_ar");
+            return WaitFor("info_label TextView \"An update for the models is available.\"");
+        }
+
         public void Dispose()
         {
             Device.Stop();

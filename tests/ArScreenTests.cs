@@ -78,13 +78,8 @@ namespace Tests
         public void AnUpdateOffersSkipWhichEntersArWithTheInstalledFiles()
         {
             using var app = new AppSession();
-            app.DownloadAll();
-            app.Device.Stop();
-            app.Server.Files["api/ar/1"] = AppSession.Catalogue.Replace("CHECKSUM", "b2");
 
-            app.Start();
-            app.Input("drawer", "tap nav_ar");
-            var update = app.WaitFor("info_label TextView \"An update for the models is available.\"");
+            var update = app.RestartWithUpdate();
             Assert.Contains("skip_button Button \"Skip\"", update);
             Assert.Contains("download_button Button \"Download\"\n", update);
 
@@ -97,14 +92,9 @@ namespace Tests
         public void AFailedUpdateDownloadShowsOnlyTheError()
         {
             using var app = new AppSession();
-            app.DownloadAll();
-            app.Device.Stop();
-            app.Server.Files["api/ar/1"] = AppSession.Catalogue.Replace("CHECKSUM", "b2");
+            app.RestartWithUpdate();
             app.Server.Files.TryRemove("api/armediafile/101", out _);
 
-            app.Start();
-            app.Input("drawer", "tap nav_ar");
-            app.WaitFor("An update for the models is available.");
             app.Input("tap download_button");
 
             app.WaitFor("dialog: An error occurred during downloading. [OK]");
