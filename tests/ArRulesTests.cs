@@ -78,6 +78,27 @@ namespace Tests
             Assert.DoesNotContain("$", script);
         }
 
+        [Fact]
+        public void TheWorldShowsTheModelOnEveryTargetThatNamesIt()
+        {
+            var engine = new Jint.Engine().Execute(@"
+                var shown = {}, trackables = [], document = { addEventListener: function() {} };
+                var AR = {
+                    TargetCollectionResource: function() {}, ImageTracker: function() {}, platform: { sendJSONObject: function() {} },
+                    Model: function(path) { this.path = path; this.rotate = {}; this.scale = {}; },
+                    ImageTrackable: function(tracker, name, options) {
+                        this.drawables = { addCamDrawable: function(model) { shown[name] = (shown[name] || '') + model.path; } };
+                        trackables.push(options);
+                    }
+                };");
+            var builder = new WikitudeWebContentBuilder("scene.js", "tracker.wtc", "models");
+
+            engine.Execute(builder.JsString(Catalogue("t1", ("m1", "101", "a", "target-1"), ("m2", "101", "a", "target-2")).Models));
+            engine.Execute("trackables.forEach(function(t) { t.onImageRecognized(); t.onImageLost(); t.onImageRecognized(); });");
+
+            Assert.Equal("{\"target-1\":\"models/101.wt3\",\"target-2\":\"models/101.wt3\"}", engine.Evaluate("JSON.stringify(shown)").ToString());
+        }
+
         [Theory]
         [InlineData(-9f, 2f, "right")]
         [InlineData(9f, -2f, "left")]

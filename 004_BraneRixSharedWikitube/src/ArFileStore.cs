@@ -250,8 +250,12 @@ namespace BraneRix.SharedWikitube
 
         private void MoveReplaceFile(string sourcePath, string destinationPath)
         {
-            // File.Move throws if the destination exists, so the old file is removed first.
-            DeleteFile(destinationPath);
+            // File.Move throws if the destination exists, so the old file is removed first, but
+            // only when there is a file to take its place.
+            if (File.Exists(sourcePath))
+            {
+                DeleteFile(destinationPath);
+            }
             try { File.Move(sourcePath, destinationPath); }
             catch (Exception) { }
         }

@@ -127,9 +127,9 @@ namespace BraneRix.SharedWikitube
 
         private void OnDownloadError()
         {
-            // Only the dialog goes through the UI thread; Update is called on the current thread.
-            DispatchOnUiThread(this.ShowDownloadErrorMessage);
-            Update();
+            // The dialog and Update go through the UI thread; after ShutDown there is none.
+            DispatchOnUiThread?.Invoke(this.ShowDownloadErrorMessage);
+            DispatchOnUiThread?.Invoke(this.Update);
         }
 
         private void ShowMessageAllFilesDownloaded()

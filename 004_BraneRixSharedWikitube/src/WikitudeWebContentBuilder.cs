@@ -99,13 +99,13 @@ var World = {
 
                 World.addModel(modelFileName, imageVariableName);
 
-                var modelObject = World.addedModels[modelFileName];
+                var modelObject = World.addedModels[imageVariableName];
                 currentModel = modelObject;
                 currentModels.push(modelObject);
             },
             onImageLost: function() {
-                if (World.addedModels.hasOwnProperty(modelFileName)) {
-                    var modelObject = World.addedModels[modelFileName];                    
+                if (World.addedModels.hasOwnProperty(imageVariableName)) {
+                    var modelObject = World.addedModels[imageVariableName];                    
 
                     modelObject.rotate.x = 0;
                     modelObject.rotate.y = 0;
@@ -125,7 +125,7 @@ var World = {
     },
 
     addModel: function(modelFileName, imageVariableName) {
-        if (!World.addedModels.hasOwnProperty(modelFileName)) {
+        if (!World.addedModels.hasOwnProperty(imageVariableName)) {
             AR.platform.sendJSONObject({'modelDidStartLoading': modelFileName});
             
             var modelObject = new AR.Model(World.modelsDirectoryName + '/' + modelFileName, {
@@ -152,7 +152,7 @@ var World = {
                 imageTarget.drawables.addCamDrawable(modelObject);
             }
 
-            World.addedModels[modelFileName] = modelObject;
+            World.addedModels[imageVariableName] = modelObject;
         }
     }
 };
