@@ -26,7 +26,7 @@ namespace Zalvomex.Common.Feature.Adressen
         public async Task<bool> Load(Adresse address)
         {
             //Html, PhoneNumbers
-            var _result = false;
+            var result = false;
 
 
             // An EntityType not listed here returns false and leaves all fields unchanged.
@@ -36,13 +36,13 @@ namespace Zalvomex.Common.Feature.Adressen
                 // earlier values.
                 case Adresse.AdressenEntityType.Beratung:
                     {
-                        _result = await LoadBeratung(address);
+                        result = await LoadBeratung(address);
                         break;
                     }
 
                 case Adresse.AdressenEntityType.Mietstation:
                     {
-                        _result = await LoadMietstation(address);
+                        result = await LoadMietstation(address);
                         break;
                     }
 
@@ -50,18 +50,18 @@ namespace Zalvomex.Common.Feature.Adressen
                     {
                         // Only the Id is passed. A null or empty Id throws here, while the other
                         // branches return false for Ids they cannot parse.
-                        _result = await LoadServiceStuetzpunkt(address.Id);
+                        result = await LoadServiceStuetzpunkt(address.Id);
                         break;
                     }
 
                 case Adresse.AdressenEntityType.Stuetzpunkthaendler:
                     {
-                        _result = await LoadStuetzpunkthaendler(address);
+                        result = await LoadStuetzpunkthaendler(address);
                         break;
                     }
             }
 
-            return _result;
+            return result;
 
 
         }//function
@@ -169,8 +169,6 @@ namespace Zalvomex.Common.Feature.Adressen
                 throw new ArgumentNullException("punktId");
             }
 
-            var Id = new AddressService();
-
             Guid ssId;
 
             if (Guid.TryParse(punktId, out ssId))
@@ -178,11 +176,11 @@ namespace Zalvomex.Common.Feature.Adressen
 
                 // Loads the whole list from the local JSON store on every call and then picks by
                 // Id.
-                Zalvomex.Common.Infrastructure.ServiceStuetzpunktStore s = new Zalvomex.Common.Infrastructure.ServiceStuetzpunktStore("servicestuetzpunkt.json");
-                var _stuetzpunkte = await s.LoadAsync();
+                var store = new ServiceStuetzpunktStore("servicestuetzpunkt.json");
+                var stuetzpunkte = await store.LoadAsync();
 
                 // If Ids repeat, the first match wins.
-                var partner = _stuetzpunkte.FirstOrDefault(ss => ss.Id == ssId);
+                var partner = stuetzpunkte.FirstOrDefault(ss => ss.Id == ssId);
 
                 if (partner != null)
                 {

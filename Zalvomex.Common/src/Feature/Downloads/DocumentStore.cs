@@ -154,10 +154,10 @@ namespace Zalvomex.Common.Feature.Downloads
             // Rule: no two entries may share an Id. Example: 3 entries where two share an Id give
             // 2 distinct against 3, so this throws before the writer opens and the store file
             // stays unchanged.
-            int iPreviousCount = documents.ToList().Distinct(new DownloadGuidComparer()).ToList().Count();
-            int iCurrentCount = documents.Count();
+            int distinctCount = documents.Distinct(new DownloadGuidComparer()).Count();
+            int count = documents.Count();
 
-            if (iPreviousCount != iCurrentCount)
+            if (distinctCount != count)
             {
                 throw new System.Exception("Duplicate data detected in WriteDocuments");
             }

@@ -23,7 +23,7 @@ namespace Zalvomex.Common.Feature.Downloads
 
                 // Returns a fraction from 0 to 1, not a percentage: 512 of 1024 bytes gives 0.5. A
                 // TotalBytes of 0 or less gives 0.
-                return ((float) BytesReceived)/((float) TotalBytes);
+                return (float) BytesReceived / TotalBytes;
             }
         }
 
