@@ -56,7 +56,6 @@ namespace BraneRix.Android
                     handler.PostDelayed(() =>
                     {
                         LoadFragmentByTag(FragmentsEnum.AR);
-                        // ReSharper disable once RedundantJumpStatement
                     }, DrawerDelay);
 
                     break;
@@ -76,7 +75,6 @@ namespace BraneRix.Android
                     handler.PostDelayed(() =>
                     {
                         LoadFragmentByTag(FragmentsEnum.Contact);
-                        // ReSharper disable once RedundantJumpStatement
                     }, DrawerDelay);
 
                     break;
@@ -165,12 +163,12 @@ namespace BraneRix.Android
                 // event is still reported as handled.
                 case Resource.Id.info:
 
-                    ((_currentFragment as ArFragment))?.HandleInfoButton();
+                    (_currentFragment as ArFragment)?.HandleInfoButton();
 
                     return true;
                 case Resource.Id.delete_all:
 
-                    ((_currentFragment as ArFragment))?.HandleDeleteAllFilesButton();
+                    (_currentFragment as ArFragment)?.HandleDeleteAllFilesButton();
 
                     return true;
             }
@@ -244,7 +242,7 @@ namespace BraneRix.Android
         {
             // ContainerControlledLifetimeManager makes the container hand out one shared
             // LoggerForDroid instance.
-            UnityContainerExtensions.RegisterType<Zalvomex.Common.ILogger, LoggerForDroid>(ServiceLocator.Current, new ContainerControlledLifetimeManager());
+            ServiceLocator.Current.RegisterType<Zalvomex.Common.ILogger, LoggerForDroid>(new ContainerControlledLifetimeManager());
         }
         static void InitAr()
         {
