@@ -269,7 +269,7 @@ namespace BraneRix.SharedWikitube
                 }
             }
 
-            // Set FileUpdateActions to null if there is no difference between Data and _pendingUpdateData.
+            // Set FileUpdateActions to null if there is no difference between Data and PendingUpdateData.
 
             if (FileUpdateActions == null)
             {

@@ -308,10 +308,10 @@ namespace BraneRix.SharedWikitube
 
                 if (ArDataStore.Shared.IsDownloadingFiles)
                 {
-                    int i = ArDataStore.Shared.NumberOfFilesDownloaded;
-                    int number = ArDataStore.Shared.NumberOfFilesToDownload;
+                    int filesDownloaded = ArDataStore.Shared.NumberOfFilesDownloaded;
+                    int filesToDownload = ArDataStore.Shared.NumberOfFilesToDownload;
 
-                    SetInfoLabelText?.Invoke(LocalizedStrings.FilesAreBeingDownloadedMessage + Environment.NewLine + $"{i} / {number}");
+                    SetInfoLabelText?.Invoke(LocalizedStrings.FilesAreBeingDownloadedMessage + Environment.NewLine + $"{filesDownloaded} / {filesToDownload}");
                     ShowDecorationImage?.Invoke(false);
                     ShowDownloadButton?.Invoke(false);
                     ShowSkipButton?.Invoke(false);
